@@ -132,8 +132,9 @@ namespace Project
                     IDnum++;
                 }
 
-            // The start state is always written, and it carries only the start attribute.
-            AppendState(startingState, IDnum, false, true);
+            // The start state is always written, with the start attribute, and with the accept
+            // attribute too when it is a final state.
+            AppendState(startingState, IDnum, finalStateList.Contains(startingState), true);
             stateID.Add(startingState, "state" + IDnum);
 
             // Transition ids get their own numbering from transition1, separate from the state

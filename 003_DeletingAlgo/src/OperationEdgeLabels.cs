@@ -561,8 +561,8 @@ namespace DeletingAlgo
             var job = expression.ToCharArray();
             foreach (char part in job)
             {
-                // "&" after a '.' drops the dot, so "a.&" becomes "a&". An "&" followed by '+'
-                // becomes Ɛ, which marks the empty word.
+                // "&" after a '.' is dropped with the dot, so "a.&" becomes "a". An "&" followed
+                // by '+' becomes Ɛ, which marks the empty word.
                 if ((part == '&') && result.Length > 0 && (result[result.Length - 1] == '.'))
                     result = result.Remove(result.Length - 1);
                 else if ((part == '+') && result.Length > 0 && (result[result.Length - 1] == '&'))
