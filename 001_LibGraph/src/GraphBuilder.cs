@@ -116,14 +116,15 @@ namespace LibGraph
             graphviz.FormatEdge += new FormatEdgeAction<string, TaggedEdge<string, string>>(this.FormEdge);                                     // delegate modifing of edges.
 
             string nameOfGraph = String.Format("graphviz{0}", graphNum);                                                  // form name of each picture.
-            // The path points into a "Graphs" folder under the current directory, which has to
-            // exist already because the DOT file is written without creating it.
+            // The path points into a "Graphs" folder under the current directory, which is
+            // created here when it does not exist yet.
             string dirPath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + "Graphs" + Path.DirectorySeparatorChar + nameOfGraph + ".dot";  // form path for them.
+            Directory.CreateDirectory(Path.GetDirectoryName(dirPath));
 
             graphviz.Generate(new FileDotEngine(), dirPath);               // make .dot-file.
 
             // This is a relative path, so it is resolved against the current working directory.
-            string dotPath = @"Graphviz.2.38.0.2\dot.exe";                   // input path to dot.exe, that work with a dot-file.
+            string dotPath = Path.Combine("Graphviz.2.38.0.2", "dot.exe");                   // input path to dot.exe, that work with a dot-file.
             if (File.Exists(dotPath))                                        // if it's right.
             {
                 ProcessStartInfo start = new ProcessStartInfo(dotPath);      // run process.

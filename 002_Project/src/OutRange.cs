@@ -1,0 +1,17 @@
+namespace Project
+{
+    /// <summary>
+    /// A transition of a state: the symbol and the state it leads to.
+    /// </summary>
+    class OutRange
+    {
+        public string Transition { get; private set; }
+        public string DictinationState { get; private set; }
+
+        public OutRange(string transition, string dictinationState)
+        {
+            Transition = transition;
+            DictinationState = dictinationState;
+        }
+    }
+}
