@@ -175,7 +175,15 @@ namespace Tests
         public void SavedTsmlOpensAgainWithAcceptingStart()
         {
             GraphBuilder graph = AlgorithmTests.Graph(new[] { "q0", "q1" }, "q0 a q1", "q1 b q0");
-            string path = Path.GetTempFileName();
+            string path = TempFile(Tsml);
+            // Opened from the first window, as a user does, and then saved over.
+            using (ChoiceFSMForm choice = new ChoiceFSMForm())
+            {
+                choice.Show();
+                savePath = path;
+                choice.Controls.OfType<Button>().Single().PerformClick();
+                Application.OpenForms.OfType<FormUsersFSM>().Single().Close();
+            }
             FormUsersFSM.WriteTSML(path, graph, "q0");
 
             Assert.Equal(new[] { " --> q0", " circle", "q0 -a-> q1", "q0 doublecircle", "q1 -b-> q0", "q1 doublecircle" },

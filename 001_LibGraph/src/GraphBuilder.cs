@@ -138,6 +138,7 @@ namespace LibGraph
                 Process process = Process.Start(start);                      // start process.
                 string jsonOutput = process.StandardOutput.ReadToEnd();     
                 process.WaitForExit();
+                process.Dispose();
             }
             
             // The PNG path is returned even when dot.exe was not found, so callers cannot assume

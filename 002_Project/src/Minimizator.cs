@@ -104,16 +104,16 @@ namespace Project
         }
 
         /// <summary>
-        /// Returns one more than the largest class number still in the queue. If the queue holds
-        /// classes 1, 2 and 3, it returns 4.
+        /// Returns one more than the largest class number of the partition. If classes 1, 2 and 3
+        /// exist, it returns 4.
         /// </summary>
         private int FindFreeClassName()
         {
             int maxClass = 0;
-            foreach (var splitter in queue)
+            foreach (var equivalenceClass in classMembers.Keys)
             {
-                if (splitter.EquivalenceClass > maxClass)
-                    maxClass = splitter.EquivalenceClass;
+                if (equivalenceClass > maxClass)
+                    maxClass = equivalenceClass;
             }
             return maxClass + 1;
         }
@@ -223,7 +223,7 @@ namespace Project
                         Split(i, symbol, equivalenceClass);
                 }
                 // Class numbers run from 1 without gaps, because each new number is one above the
-                // largest queued class.
+                // largest class.
                 if (!Split(equivalenceClass, symbol, equivalenceClass))
                     queue.Dequeue();
             }

@@ -45,9 +45,11 @@ namespace Project
                 filePath = Path.GetFullPath(myOpenFileDialog.FileName);
                 try
                 {
-                    // The result is true whenever a file was chosen, even if opening the stream
-                    // failed here.
+                    // The stream only shows that the file can be opened and is closed at once. The
+                    // result is true whenever a file was chosen, even if opening the stream failed
+                    // here.
                     myStream = myOpenFileDialog.OpenFile();
+                    myStream.Close();
                 }
                 catch (Exception ex)
                 {

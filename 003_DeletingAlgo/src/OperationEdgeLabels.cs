@@ -547,9 +547,9 @@ namespace DeletingAlgo
             array = DeleteBrackets(array);
             for (int i = 0; i < array.Count; i++)
             {
-                // count is the number of edges before empties were dropped, so '+' joins all items
-                // except the one at index count-1.
-                if (i != count - 1)
+                // '+' joins the items that are left after empties were dropped, so the last one gets
+                // none.
+                if (i != array.Count - 1)
                     array[i] += "+";
             }
             return array;
