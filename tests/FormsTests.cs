@@ -42,9 +42,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Plays the user while a dialog is open: a save dialog gets savePath typed into its file
-        /// name and is accepted; any other dialog, a message box, is closed and its caption kept,
-        /// so that no test waits on it.
+        /// Plays the user while a dialog is open: an open or save dialog gets savePath typed into
+        /// its file name and is accepted; any other dialog, a message box, is closed and its
+        /// caption kept, so that no test waits on it.
         /// </summary>
         private void Answer(object sender, EventArgs e)
         {

@@ -535,13 +535,11 @@ namespace DeletingAlgo
         public List<string> FinalRemoval(LibGraph.GraphBuilder graph)
         {
             string temp = "";
-            int count = 0;
             List<string> array = new List<string>();
             foreach (TaggedEdge<string, string> edge in graph.myGraph.OutEdges(startingState))
             {
                 // Line breaks in labels become spaces before the & markers are rewritten.
                 temp = Change(edge.Tag.Replace('\n', ' '));
-                count++;
                 array.Add(temp);
             }
             array = DeleteBrackets(array);
