@@ -139,7 +139,7 @@ namespace Project
                     {
                         foreach (var name in classMembers[equivalenceClass])
                         {
-                            if (range.DictinationState == name)
+                            if (range.DestinationState == name)
                             {
                                 result = true;
 
@@ -284,11 +284,11 @@ namespace Project
                         string destinationState = "";
                         // Transitions into the trap class are left out, so the result has no trap
                         // state and only the real edges.
-                        if (!classMembers[trapIndex].Contains(item.DictinationState))
+                        if (!classMembers[trapIndex].Contains(item.DestinationState))
                         {
                             foreach (var cc in classMembers.Keys)
                             {
-                                if (classMembers[cc].Contains(item.DictinationState))
+                                if (classMembers[cc].Contains(item.DestinationState))
                                 {
                                     destinationState = cc.ToString();
                                     break;

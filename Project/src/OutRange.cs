@@ -6,12 +6,12 @@ namespace Project
     class OutRange
     {
         public string Transition { get; private set; }
-        public string DictinationState { get; private set; }
+        public string DestinationState { get; private set; }
 
-        public OutRange(string transition, string dictinationState)
+        public OutRange(string transition, string destinationState)
         {
             Transition = transition;
-            DictinationState = dictinationState;
+            DestinationState = destinationState;
         }
     }
 }
