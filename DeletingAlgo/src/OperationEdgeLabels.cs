@@ -66,11 +66,11 @@ namespace DeletingAlgo
             name = "";
             graph.ConcatSelfLoops();
 
-            Dictionary<string, int> inVertixEdges = new Dictionary<string, int>();
-            Dictionary<string, int> outVertixEdges = new Dictionary<string, int>();
-
             Dictionary<string, int> inVertixLength = new Dictionary<string, int>();
             Dictionary<string, int> outVertixLength = new Dictionary<string, int>();
+
+            Dictionary<string, int> inVertixEdges = new Dictionary<string, int>();
+            Dictionary<string, int> outVertixEdges = new Dictionary<string, int>();
 
             Dictionary<string, int> loopVertixLength = new Dictionary<string, int>();
 
@@ -84,26 +84,26 @@ namespace DeletingAlgo
                 if (!loopVertixLength.Keys.Contains(edge.Target))
                     loopVertixLength.Add(edge.Target, 0);
 
-                if (!inVertixEdges.Keys.Contains(edge.Target))
+                if (!inVertixLength.Keys.Contains(edge.Target))
                 {
-                    inVertixEdges.Add(edge.Target, 0);
                     inVertixLength.Add(edge.Target, 0);
+                    inVertixEdges.Add(edge.Target, 0);
                 }
-                if (!inVertixEdges.Keys.Contains(edge.Source))
+                if (!inVertixLength.Keys.Contains(edge.Source))
                 {
-                    inVertixEdges.Add(edge.Source, 0);
                     inVertixLength.Add(edge.Source, 0);
+                    inVertixEdges.Add(edge.Source, 0);
                 }
 
-                if (!outVertixEdges.Keys.Contains(edge.Source))
+                if (!outVertixLength.Keys.Contains(edge.Source))
                 {
-                    outVertixEdges.Add(edge.Source, 0);
                     outVertixLength.Add(edge.Source, 0);
+                    outVertixEdges.Add(edge.Source, 0);
                 }
-                if (!outVertixEdges.Keys.Contains(edge.Target))
+                if (!outVertixLength.Keys.Contains(edge.Target))
                 {
-                    outVertixEdges.Add(edge.Target, 0);
                     outVertixLength.Add(edge.Target, 0);
+                    outVertixEdges.Add(edge.Target, 0);
                 }
 
 
@@ -112,23 +112,23 @@ namespace DeletingAlgo
                     loopVertixLength[edge.Source] += edge.Tag.Length;
                 else
                 {
-                    inVertixEdges[edge.Target] += edge.Tag.Length;
-                    inVertixLength[edge.Target]++;
+                    inVertixLength[edge.Target] += edge.Tag.Length;
+                    inVertixEdges[edge.Target]++;
 
-                    outVertixEdges[edge.Source] += edge.Tag.Length;
-                    outVertixLength[edge.Source]++;
+                    outVertixLength[edge.Source] += edge.Tag.Length;
+                    outVertixEdges[edge.Source]++;
                 }
             }
 
             // Every vertex seen on any edge was added to all five dictionaries together, so these
             // lookups cannot miss. Vertices with no edges never get a cost and are never picked.
-            foreach (string vertexName in inVertixEdges.Keys)
+            foreach (string vertexName in inVertixLength.Keys)
             {
                 // Removal cost of a state: total label length entering times total label length
                 // leaving, plus in-degree times out-degree times self-loop label length. For
                 // example, with labels of length 3 and 2 entering, 4 leaving, and a loop of length
                 // 1, the cost is (3+2)*4 + 2*1*1 = 22.
-                vertexResult.Add(vertexName, ((inVertixEdges[vertexName] * outVertixEdges[vertexName]) + (inVertixLength[vertexName] * outVertixLength[vertexName] * loopVertixLength[vertexName])));
+                vertexResult.Add(vertexName, ((inVertixLength[vertexName] * outVertixLength[vertexName]) + (inVertixEdges[vertexName] * outVertixEdges[vertexName] * loopVertixLength[vertexName])));
             }
             //End of Calculation
 
