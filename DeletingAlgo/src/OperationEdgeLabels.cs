@@ -267,7 +267,7 @@ namespace DeletingAlgo
                         int i = (graph.finalDefinitions.Values.Count);
                         // Names run A..Z for the first 26 definitions, then take a suffix of i/26,
                         // so i=27 gives "B1".
-                        string definition = ((char)((i % 26) + (int)('A'))).ToString();
+                        string definition = ((char)((i % 26) + 'A')).ToString();
                         if (i >= 26)
                             definition += (i / 26).ToString();
                         graph.finalDefinitions.Add(definition,ActiveEdge + temp);
@@ -329,7 +329,7 @@ namespace DeletingAlgo
                 if (prefixes[key] > 1)
                 {
                     int i = (graph.finalDefinitions.Values.Count + newPrefs.Count);
-                    string definition = ((char)((i % 26) + (int)('A'))).ToString();
+                    string definition = ((char)((i % 26) + 'A')).ToString();
                     if (i >= 26)
                         definition += (i / 26).ToString();
                     newPrefs.Add(definition, key);
@@ -363,10 +363,9 @@ namespace DeletingAlgo
                 // run past the array and throws.
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    var job = parts[i].ToCharArray();
                     int first = 0;
                     int last = 0;
-                    foreach (char part in job)
+                    foreach (char part in parts[i])
                     {
                         if (part == '(')
                             first++;
@@ -385,8 +384,7 @@ namespace DeletingAlgo
                             addToSend += "+" + parts[i];
                             first = 0;
                             last = 0;
-                            job = addToSend.ToCharArray();
-                            foreach (char part in job)
+                            foreach (char part in addToSend)
                             {
                                 if (part == '(')
                                     first++;
@@ -410,7 +408,7 @@ namespace DeletingAlgo
                         else if(!graph.finalDefinitions.Values.Contains(division))
                         {
                             int i = graph.finalDefinitions.Values.Count;
-                            string definition = ((char)((i % 26) + (int)('A'))).ToString();
+                            string definition = ((char)((i % 26) + 'A')).ToString();
                             if (i >= 26)
                                 definition += (i / 26);
                             graph.finalDefinitions.Add(definition, division);
@@ -425,8 +423,7 @@ namespace DeletingAlgo
         {
             // Counts non-overlapping occurrences. For example, "abab" with "ab" gives (4-0)/2 = 2.
             // An empty substr divides by zero.
-            int countChanges = (str.Length - str.Replace(substr, "").Length) / substr.Length;
-            return countChanges;
+            return (str.Length - str.Replace(substr, "").Length) / substr.Length;
         }
         /// <summary>
         /// Returns the items ordered by length, longest first. Items of equal length keep their
@@ -534,13 +531,11 @@ namespace DeletingAlgo
         }
         public List<string> FinalRemoval(LibGraph.GraphBuilder graph)
         {
-            string temp = "";
             List<string> array = new List<string>();
             foreach (TaggedEdge<string, string> edge in graph.myGraph.OutEdges(startingState))
             {
                 // Line breaks in labels become spaces before the & markers are rewritten.
-                temp = Change(edge.Tag.Replace('\n', ' '));
-                array.Add(temp);
+                array.Add(Change(edge.Tag.Replace('\n', ' ')));
             }
             array = DeleteBrackets(array);
             for (int i = 0; i < array.Count; i++)
@@ -556,8 +551,7 @@ namespace DeletingAlgo
         public string Change(string expression)
         {
             string result = "";
-            var job = expression.ToCharArray();
-            foreach (char part in job)
+            foreach (char part in expression)
             {
                 // "&" after a '.' is dropped with the dot, so "a.&" becomes "a". An "&" followed
                 // by '+' becomes Ɛ, which marks the empty word.

@@ -136,7 +136,7 @@ namespace LibGraph
                 start.RedirectStandardOutput = true;                         // output to console.
                 start.CreateNoWindow = true;                                 // no separate window.
                 Process process = Process.Start(start);                      // start process.
-                string jsonOutput = process.StandardOutput.ReadToEnd();     
+                process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 process.Dispose();
             }
