@@ -363,17 +363,17 @@ namespace DeletingAlgo
                 // run past the array and throws.
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    int first = 0;
-                    int last = 0;
-                    foreach (char part in parts[i])
+                    int opening = 0;
+                    int closing = 0;
+                    foreach (char character in parts[i])
                     {
-                        if (part == '(')
-                            first++;
-                        else if (part == ')')
-                            last++;
+                        if (character == '(')
+                            opening++;
+                        else if (character == ')')
+                            closing++;
                     }
 
-                    if (first == last)
+                    if (opening == closing)
                         divisions.Add(parts[i]);
                     else
                     {
@@ -382,17 +382,17 @@ namespace DeletingAlgo
                         {
                             i++;
                             addToSend += "+" + parts[i];
-                            first = 0;
-                            last = 0;
-                            foreach (char part in addToSend)
+                            opening = 0;
+                            closing = 0;
+                            foreach (char character in addToSend)
                             {
-                                if (part == '(')
-                                    first++;
-                                else if (part == ')')
-                                    last++;
+                                if (character == '(')
+                                    opening++;
+                                else if (character == ')')
+                                    closing++;
                             }
                         }
-                        while (first != last);
+                        while (opening != closing);
                         divisions.Add(addToSend);
                     }
                 }
@@ -551,20 +551,20 @@ namespace DeletingAlgo
         public string Change(string expression)
         {
             string result = "";
-            foreach (char part in expression)
+            foreach (char character in expression)
             {
                 // "&" after a '.' is dropped with the dot, so "a.&" becomes "a". An "&" followed
                 // by '+' becomes Ɛ, which marks the empty word.
-                if ((part == '&') && result.Length > 0 && (result[result.Length - 1] == '.'))
+                if ((character == '&') && result.Length > 0 && (result[result.Length - 1] == '.'))
                     result = result.Remove(result.Length - 1);
-                else if ((part == '+') && result.Length > 0 && (result[result.Length - 1] == '&'))
+                else if ((character == '+') && result.Length > 0 && (result[result.Length - 1] == '&'))
                 {
                     result = result.Remove(result.Length - 1);
                     result += "Ɛ";
-                    result += part;
+                    result += character;
                 }
                 else
-                    result += part;
+                    result += character;
             }
             return result;
         }

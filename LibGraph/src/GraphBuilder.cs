@@ -118,18 +118,18 @@ namespace LibGraph
             string nameOfGraph = String.Format("graphviz{0}", graphNum);                                                  // form name of each picture.
             // The path points into a "Graphs" folder under the current directory, which is
             // created here when it does not exist yet.
-            string dirPath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + "Graphs" + Path.DirectorySeparatorChar + nameOfGraph + ".dot";  // form path for them.
-            Directory.CreateDirectory(Path.GetDirectoryName(dirPath));
+            string dotFilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + "Graphs" + Path.DirectorySeparatorChar + nameOfGraph + ".dot";  // form path for them.
+            Directory.CreateDirectory(Path.GetDirectoryName(dotFilePath));
 
-            graphviz.Generate(new FileDotEngine(), dirPath);               // make .dot-file.
+            graphviz.Generate(new FileDotEngine(), dotFilePath);               // make .dot-file.
 
             // This is a relative path, so it is resolved against the current working directory.
             string dotPath = Path.Combine("Graphviz.2.38.0.2", "dot.exe");                   // input path to dot.exe, that work with a dot-file.
             if (File.Exists(dotPath))                                        // if it's right.
             {
                 ProcessStartInfo start = new ProcessStartInfo(dotPath);      // run process.
-                start.Arguments = string.Format("-Tpng -o \"{0}\" \"{1}\"", Path.ChangeExtension(dirPath, "png"),       // arguments for it (convert to png).
-                    dirPath);
+                start.Arguments = string.Format("-Tpng -o \"{0}\" \"{1}\"", Path.ChangeExtension(dotFilePath, "png"),       // arguments for it (convert to png).
+                    dotFilePath);
                 start.UseShellExecute = false;                               // not to use shell.
                 // Standard output has to be read to the end before WaitForExit, otherwise a full
                 // pipe could block the renderer.
@@ -143,7 +143,7 @@ namespace LibGraph
             
             // The PNG path is returned even when dot.exe was not found, so callers cannot assume
             // the file exists.
-            return Path.ChangeExtension(dirPath, "png");                    // return png-path as we've just created it.
+            return Path.ChangeExtension(dotFilePath, "png");                    // return png-path as we've just created it.
         }
        
         private void FormVertex(object sender, FormatVertexEventArgs<string> vert)   // method to form vertexes.
