@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs that open windows: they need a display (xvfb-run).
+    /// Tests that open windows: they need a display (xvfb-run).
     /// </summary>
     public class FormsTests : IDisposable
     {
